@@ -92,5 +92,39 @@ namespace PictureResizer.Tests
             Assert.StartsWith("Cannot get information of file: " + path + ", details: ", error);
             Assert.DoesNotContain("Width:", output);
         }
+
+        [Theory]
+        [InlineData(null, "{0}.jpg")]
+        [InlineData("logo{res}.png", "logo{0}.png")]
+        public void ResizeWritesEachWidthInTheMasksFormat(string mask, string name)
+        {
+            string input = DrawImage();
+            ImageFormat format = name.EndsWith(".jpg") ? ImageFormat.Jpeg : ImageFormat.Png;
+
+            Run(mask == null ? new[] { input, "200", "100", "50" } : new[] { input, "200", "100", "50", mask });
+
+            Assert.Equal("", error);
+            foreach (int[] size in new[] { new[] { 100, 75 }, new[] { 150, 112 }, new[] { 200, 150 } })
+            {
+                using (Image image = Image.FromFile(Path.Combine(folder, string.Format(name, size[0]))))
+                {
+                    Assert.Equal(format, image.RawFormat);
+                    Assert.Equal(size[0], image.Width);
+                    Assert.Equal(size[1], image.Height);
+                }
+            }
+        }
+
+        [Fact]
+        public void UnknownMaskExtensionThrowsAndWritesNoFile()
+        {
+            string input = DrawImage();
+
+            TargetInvocationException thrown = Assert.Throws<TargetInvocationException>(() => Run(input, "100", "200", "50", "{res}.xyz"));
+
+            Assert.IsType<ArgumentException>(thrown.InnerException);
+            Assert.Equal("Unknown image format: xyz", thrown.InnerException.Message);
+            Assert.Equal(new[] { input }, Directory.GetFiles(folder));
+        }
     }
 }

@@ -65,7 +65,7 @@ namespace PictureResizer
                 mask = args[4];
             }
 
-            GetImageFormat(mask);
+            ImageFormat format = GetImageFormat(mask);
 
             Image img = null;
             try
@@ -101,7 +101,7 @@ namespace PictureResizer
 
                             Console.WriteLine("Generating file " + fileName + " with " + i + " X " + height + " pixels");
 
-                            bmpTarget.Save(fileName);
+                            bmpTarget.Save(fileName, format);
                         }
                         catch (Exception ex)
                         {

@@ -24,9 +24,9 @@ namespace PictureResizer.Tests
             Directory.Delete(folder, true);
         }
 
-        private string DrawImage()
+        private string DrawImage(string name = "photo.png")
         {
-            string path = Path.Combine(folder, "photo.png");
+            string path = Path.Combine(folder, name);
             using (Bitmap bitmap = new Bitmap(400, 300))
             {
                 using (Graphics graphics = Graphics.FromImage(bitmap))
@@ -34,7 +34,7 @@ namespace PictureResizer.Tests
                     graphics.Clear(Color.SteelBlue);
                     graphics.FillEllipse(Brushes.Orange, 50, 50, 300, 200);
                 }
-                bitmap.Save(path, ImageFormat.Png);
+                bitmap.Save(path, name.EndsWith(".gif") ? ImageFormat.Gif : ImageFormat.Png);
             }
             return path;
         }
@@ -94,11 +94,12 @@ namespace PictureResizer.Tests
         }
 
         [Theory]
-        [InlineData(null, "{0}.jpg")]
-        [InlineData("logo{res}.png", "logo{0}.png")]
-        public void ResizeWritesEachWidthInTheMasksFormat(string mask, string name)
+        [InlineData("photo.png", null, "{0}.jpg")]
+        [InlineData("photo.png", "logo{res}.png", "logo{0}.png")]
+        [InlineData("photo.gif", "{res}.png", "{0}.png")]
+        public void ResizeWritesEachWidthInTheMasksFormat(string source, string mask, string name)
         {
-            string input = DrawImage();
+            string input = DrawImage(source);
             ImageFormat format = name.EndsWith(".jpg") ? ImageFormat.Jpeg : ImageFormat.Png;
 
             Run(mask == null ? new[] { input, "200", "100", "50" } : new[] { input, "200", "100", "50", mask });

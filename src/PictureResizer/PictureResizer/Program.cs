@@ -90,7 +90,7 @@ namespace PictureResizer
                             imgInput = Image.FromFile(inputFile);
                             float ratio = i / originalWidth;
                             float height = (int)(originalHeight * ratio);
-                            bmpTarget = new Bitmap((int)i, (int)height, img.PixelFormat);
+                            bmpTarget = new Bitmap((int)i, (int)height, (img.PixelFormat & PixelFormat.Indexed) != 0 ? PixelFormat.Format32bppArgb : img.PixelFormat);
                             graphics = Graphics.FromImage(bmpTarget);
                             graphics.SmoothingMode = SmoothingMode.AntiAlias;
                             graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;

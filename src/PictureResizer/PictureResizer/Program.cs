@@ -145,7 +145,7 @@ namespace PictureResizer
             string imageExtension = Path.GetExtension(mask).ToLower().Replace(".", "");
             if (imageExtension.Equals("jpg") || imageExtension.Equals("jpeg"))
             {
-                return System.Drawing.Imaging.ImageFormat.Jpeg;
+                return ImageFormat.Jpeg;
             }
             else
             {
